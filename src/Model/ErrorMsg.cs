@@ -4,14 +4,15 @@ using System.Windows;
 
 namespace XFMsgPushClient.Model
 {
+    [SugarTable("ExceptionMsg")]
     public class ErrorMsg
     {
         /// <summary>
-        /// The database assigns Id on insert because it is an identity key, so new records need not
-        /// set it.
+        /// The database does not assign the text key ID, so each new record gets a new Guid of
+        /// its own.
         /// </summary>
-        [SugarColumn(IsPrimaryKey = true, IsIdentity = true)]
-        public int Id { get; set; }
+        [SugarColumn(IsPrimaryKey = true)]
+        public string Id { get; set; } = Guid.NewGuid().ToString();
         public string ExMethod { get; set; }
         public string ExMsg { get; set; }
         public string ExStackTrace { get; set; }
