@@ -5,17 +5,26 @@ namespace XFMsgPushClient.Model
     /// <summary>
     /// 发送的消息
     /// </summary>
+    [SugarTable("AWAIT_MSG")]
     public class AwaitMsg
     {
         /// <summary>
-        /// The database does not generate Id, so each message must get a unique Id before insert.
+        /// Not stored: AWAIT_MSG has no Id column; a message is keyed by SendUser, GetUser and
+        /// SendTime.
         /// </summary>
-        [SugarColumn(IsPrimaryKey = true, IsIdentity = false)]
+        [SugarColumn(IsIgnore = true)]
         public long Id { get; set; }
         public int MsgType { get; set; }
+        [SugarColumn(IsPrimaryKey = true)]
         public string SendUser { get; set; }
+        [SugarColumn(IsPrimaryKey = true)]
         public string GetUser { get; set; }
+        [SugarColumn(ColumnName = "Msg")]
         public string MsgData { get; set; }
+        [SugarColumn(IsPrimaryKey = true)]
         public long SendTime { get; set; }
+        public int IsSend { get; set; }
+        public int Revoked { get; set; }
+        public long RecTime { get; set; }
     }
 }

@@ -145,10 +145,9 @@ namespace XFMsgPushClient.Util
                         UserId = "00000",
                         NickName = "个人",
                     }).ExecuteCommand();
-                    // Returns true only when the AWAIT_MSG table already existed before this call,
-                    // so a first start that creates it returns false even though it succeeded. The
-                    // MSG_INFO and USERS checks do not affect the value.
-                    return result;
+                    // Returns true once the tables and the personal user are in place, whether the
+                    // tables were created now or existed before.
+                    return true;
                 }
                 catch (Exception ex)
                 {
