@@ -50,7 +50,7 @@ namespace SqlSugar
             return this;
         }
 
-        public QueryableProvider<T> OrderBy(Expression<Func<T, object>> expression, OrderByType type = OrderByType.Asc)
+        public QueryableProvider<T> OrderBy(Expression<Func<T, object>> expression, OrderByType type)
         {
             orderBy = " ORDER BY " + SqlBuilder.Translate(expression.Body, pars) + (type == OrderByType.Desc ? " DESC" : " ASC");
             return this;
