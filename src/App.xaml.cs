@@ -75,7 +75,8 @@ namespace XFMsgPushClient
             }
             if (LogUtil.Log != null)
                 LogUtil.Log.WriteLog("程序致命错误", sb.ToString(), string.Empty);
-            Application.Current.Shutdown();
+            // This handler runs on the thread that threw, so the shutdown is handed to the UI thread.
+            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
         }
         /// <summary>
         /// 未观察到的任务异常

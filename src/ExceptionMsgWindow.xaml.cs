@@ -66,8 +66,9 @@ namespace XFMsgPushClient
         private void BtnQuery_Click(object sender, RoutedEventArgs e)
         {
             // An empty picker keeps the earlier bound, so one side of the range can change alone.
+            // The end date runs to the next midnight, so the whole chosen day is listed.
             if (DpStartDt.Text != "") ExStartDate = Convert.ToDateTime(DpStartDt.Text);
-            if (DpEndDt.Text != "") ExEndDate = Convert.ToDateTime(DpEndDt.Text);
+            if (DpEndDt.Text != "") ExEndDate = Convert.ToDateTime(DpEndDt.Text).AddDays(1);
             WindowFunc();
         }
     }

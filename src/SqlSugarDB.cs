@@ -21,12 +21,15 @@ namespace XFMsgPushClient
             {
                 Db = new SqlSugarClient(sugarConfig);
                 // OnError runs for every failed statement on this client, not only during
-                // construction.
+                // construction, and logs it unless this client is the log's own database.
                 Db.Aop.OnError = new Action<SqlSugarException>(e =>
                 {
                     // Rolls back any open transaction so a failed statement leaves no partial
                     // writes.
                     Db.Ado.RollbackTran();
+                    // The log's own database does not log its failures, or a failed log insert
+                    // would log itself again without end.
+                    if (this == LogUtil.exceptionDb) return;
                     string pars = "";
                     var arr = Newtonsoft.Json.Linq.JArray.FromObject(e.Parametres);
                     foreach (var item in arr)

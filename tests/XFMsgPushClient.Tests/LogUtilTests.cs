@@ -46,6 +46,10 @@ namespace XFMsgPushClient.Tests
             var entry = Assert.Single(log.ReadLog(DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1)));
             Assert.Contains(sql, entry.ExStackTrace);
             Assert.Contains("abc String", entry.ExStackTrace);
+
+            // With the log table gone, the failed log insert must not be logged again, endlessly.
+            LogUtil.exceptionDb.Db.Ado.ExecuteCommand("DROP TABLE ExceptionMsg");
+            Assert.Throws<SqlSugarException>(() => db.Db.Ado.GetInt(sql, new { name = "abc" }));
         }
     }
 }
