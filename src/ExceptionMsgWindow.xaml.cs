@@ -24,14 +24,14 @@ namespace XFMsgPushClient
             InitializeComponent();
             ExStartDate = startDatetime;
             ExEndDate = endDatetime;
-            WindowFunc();
+            LoadExceptionMsgs();
         }
 
         /// <summary>
         /// Rebuilds the list for the current range; when LogUtil.Log is null the grid keeps
         /// whatever it showed before.
         /// </summary>
-        private void WindowFunc()
+        private void LoadExceptionMsgs()
         {
             if (LogUtil.Log != null)
                 DgMsgList.ItemsSource = new ObservableCollection<ErrorMsg>(LogUtil.Log.ReadLog(ExStartDate, ExEndDate));
@@ -69,7 +69,7 @@ namespace XFMsgPushClient
             // The end date runs to the next midnight, so the whole chosen day is listed.
             if (DpStartDt.Text != "") ExStartDate = Convert.ToDateTime(DpStartDt.Text);
             if (DpEndDt.Text != "") ExEndDate = Convert.ToDateTime(DpEndDt.Text).AddDays(1);
-            WindowFunc();
+            LoadExceptionMsgs();
         }
     }
 }
