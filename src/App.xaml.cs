@@ -15,7 +15,7 @@ namespace XFMsgPushClient
         {
             // Handlers are attached on Startup rather than here, so exceptions thrown before
             // Startup fires are not routed to them.
-            this.Startup += new StartupEventHandler(App_Startup);
+            this.Startup += App_Startup;
         }
 
         private void App_Startup(object sender, StartupEventArgs e)
@@ -56,17 +56,16 @@ namespace XFMsgPushClient
             StringBuilder sb = new StringBuilder();
             // When IsTerminating is true the process ends after this handler regardless, so the
             // log line is the only trace left.
-            bool isTerminating = e.IsTerminating;
-            if (isTerminating)
+            if (e.IsTerminating)
             {
                 sb.Append("进程退出");
             }
             sb.Append("\n异常信息");
             // ExceptionObject may be a non-Exception object thrown from other languages, so it is
             // appended as-is.
-            if (e.ExceptionObject is Exception)
+            if (e.ExceptionObject is Exception exception)
             {
-                sb.Append(((Exception)e.ExceptionObject).Message);
+                sb.Append(exception.Message);
 
             }
             else

@@ -114,10 +114,7 @@ namespace XFMsgPushClient
                 startDatetime = Convert.ToDateTime(startDatetime.ToString("yyyy-MM-dd HH:mm:ss"));
                 endDatetime = Convert.ToDateTime(endDatetime.ToString("yyyy-MM-dd HH:mm:ss"));
                 // Between includes both ends of the range.
-                var list = exceptionDb.Db.Queryable<ErrorMsg>().Where(it => SqlFunc.Between(it.ExDateTime, startDatetime, endDatetime)).With(SqlWith.NoLock).ToList();
-
-                return list;
-
+                return exceptionDb.Db.Queryable<ErrorMsg>().Where(it => SqlFunc.Between(it.ExDateTime, startDatetime, endDatetime)).With(SqlWith.NoLock).ToList();
             }
         }
     }

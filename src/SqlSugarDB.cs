@@ -22,7 +22,7 @@ namespace XFMsgPushClient
                 Db = new SqlSugarClient(sugarConfig);
                 // OnError runs for every failed statement on this client, not only during
                 // construction, and logs it unless this client is the log's own database.
-                Db.Aop.OnError = new Action<SqlSugarException>(e =>
+                Db.Aop.OnError = e =>
                 {
                     // Rolls back any open transaction so a failed statement leaves no partial
                     // writes.
@@ -40,7 +40,7 @@ namespace XFMsgPushClient
                     }
                
                     LogUtil.Log.WriteLog("初始化数据源连接错误", e.Message, "数据库执行出错sql:\r\n" + e.Sql + "\r\n参数:" + pars);
-                });
+                };
             }
             catch (Exception ex)
             {

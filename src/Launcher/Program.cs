@@ -26,9 +26,9 @@ namespace Launcher
                 return;
             }
             // The application starts only after the static fields are set.
-            App App = new App();
-            App.InitializeComponent();
-            App.Run();
+            App app = new App();
+            app.InitializeComponent();
+            app.Run();
         }
     }
 }
